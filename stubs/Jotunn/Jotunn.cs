@@ -13,7 +13,7 @@ namespace Jotunn
 {
     public static class Main
     {
-        public const string ModGuid = "com.jotunn.jotunn";
+        public const string ModGuid = "jotunn";
     }
 
     public static class Logger
@@ -39,7 +39,7 @@ namespace Jotunn.Utils
     [AttributeUsage(AttributeTargets.Class)]
     public class NetworkCompatibilityAttribute : Attribute
     {
-        public NetworkCompatibilityAttribute(CompatibilityLevel enforceModOnClients, VersionStrictness enforceSameVersion)
+        public NetworkCompatibilityAttribute(CompatibilityLevel level, VersionStrictness strictness)
         {
         }
     }
@@ -144,11 +144,7 @@ namespace Jotunn.Managers
 
         public static PieceManager Instance { get; } = new PieceManager();
 
-        public bool AddPiece(CustomPiece customPiece)
-        {
-            _pieces[customPiece.PiecePrefab.name] = customPiece;
-            return true;
-        }
+        public void AddPiece(CustomPiece customPiece) => _pieces[customPiece.PiecePrefab.name] = customPiece;
 
         public CustomPiece GetPiece(string pieceName) =>
             _pieces.TryGetValue(pieceName, out CustomPiece piece) ? piece : null;

@@ -171,15 +171,11 @@ namespace UnityEngine
         public Vector3 max => Vector3.From(_center.ToNumerics() + _size.ToNumerics() / 2f);
     }
 
+    // Only handed to Sprite.Create, which keeps no pivot.
     public struct Vector2
     {
-        public float x;
-        public float y;
-
         public Vector2(float x, float y)
         {
-            this.x = x;
-            this.y = y;
         }
     }
 
@@ -272,19 +268,11 @@ namespace UnityEngine
         public int height { get; internal set; }
     }
 
+    // Only handed to Sprite.Create, which keeps no rect.
     public struct Rect
     {
-        public float x;
-        public float y;
-        public float width;
-        public float height;
-
         public Rect(float x, float y, float width, float height)
         {
-            this.x = x;
-            this.y = y;
-            this.width = width;
-            this.height = height;
         }
     }
 
