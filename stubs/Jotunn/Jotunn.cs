@@ -1,6 +1,5 @@
-// Stand-in for the Jotunn modding library, which is not served here: its logger, the piece configs,
-// cloning a vanilla prefab into a custom piece, and the managers that hold prefabs and pieces. The
-// game's server, which enforces network compatibility and admin-only settings, is not rebuilt.
+// Stand-in for the Jotunn modding library. The game's server, which would enforce network
+// compatibility and admin-only settings, is not rebuilt.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -26,17 +25,10 @@ namespace Jotunn
 
 namespace Jotunn.Utils
 {
-    public enum CompatibilityLevel
-    {
-        EveryoneMustHaveMod
-    }
+    public enum CompatibilityLevel { EveryoneMustHaveMod }
 
-    public enum VersionStrictness
-    {
-        Minor
-    }
+    public enum VersionStrictness { Minor }
 
-    [AttributeUsage(AttributeTargets.Class)]
     public class NetworkCompatibilityAttribute : Attribute
     {
         public NetworkCompatibilityAttribute(CompatibilityLevel level, VersionStrictness strictness)
@@ -49,7 +41,7 @@ namespace Jotunn.Configs
 {
     public class ConfigurationManagerAttributes
     {
-        public bool? IsAdminOnly;
+        public bool IsAdminOnly;
     }
 
     public static class PieceTables
@@ -69,18 +61,18 @@ namespace Jotunn.Configs
 
     public class PieceConfig
     {
-        public string Name { get; set; }
-        public string Description { get; set; }
-        public Sprite Icon { get; set; }
-        public string PieceTable { get; set; }
-        public string Category { get; set; }
-        public string CraftingStation { get; set; }
-        public RequirementConfig[] Requirements { get; set; }
+        public string Name;
+        public string Description;
+        public Sprite Icon;
+        public string PieceTable;
+        public string Category;
+        public string CraftingStation;
+        public RequirementConfig[] Requirements;
     }
 
+    // Upgrading pieces is not rebuilt, so the amount per level is not kept.
     public class RequirementConfig
     {
-        // Upgrading pieces is not rebuilt, so the amount per level is not kept.
         public RequirementConfig(string item, int amount, int amountPerLevel, bool recover)
         {
             Item = item;
@@ -104,7 +96,7 @@ namespace Jotunn.Entities
             GameObject vanilla = PrefabManager.Instance.GetPrefab(baseName);
             if (vanilla == null)
             {
-                Logger.LogError("Vanilla prefab '" + baseName + "' not found; piece '" + name + "' has no prefab.");
+                Logger.LogError("No vanilla prefab '" + baseName + "' to clone for '" + name + "'.");
                 return;
             }
             PiecePrefab = UnityEngine.Object.Instantiate(vanilla);
@@ -126,10 +118,9 @@ namespace Jotunn.Managers
 
         public static event Action OnVanillaPrefabsAvailable;
 
-        public GameObject GetPrefab(string name) =>
-            _vanillaPrefabs.TryGetValue(name, out GameObject prefab) ? prefab : null;
+        public GameObject GetPrefab(string name) => _vanillaPrefabs.TryGetValue(name, out GameObject prefab) ? prefab : null;
 
-        // The game hands in the prefabs it has loaded, each time it loads them, then mods are told.
+        // The game hands in the prefabs it has loaded, each time it loads them; then mods are told.
         public void VanillaPrefabsLoaded(params GameObject[] prefabs)
         {
             _vanillaPrefabs = prefabs.ToDictionary(prefab => prefab.name);
@@ -146,7 +137,6 @@ namespace Jotunn.Managers
 
         public void AddPiece(CustomPiece customPiece) => _pieces[customPiece.PiecePrefab.name] = customPiece;
 
-        public CustomPiece GetPiece(string pieceName) =>
-            _pieces.TryGetValue(pieceName, out CustomPiece piece) ? piece : null;
+        public CustomPiece GetPiece(string pieceName) => _pieces.TryGetValue(pieceName, out CustomPiece piece) ? piece : null;
     }
 }

@@ -1,18 +1,16 @@
-// Stand-in for the Unity engine's UnityEngine.ImageConversionModule assembly, which the plugin finds
-// by reflection. The PNG is decoded for real, by StbImageSharp.
+// Stand-in for the Unity engine's image module, which the plugin finds by reflection.
 using StbImageSharp;
 
-namespace UnityEngine
+namespace UnityEngine;
+
+public static class ImageConversion
 {
-    public static class ImageConversion
+    // The texture takes the size of the PNG, decoded by StbImageSharp.
+    public static bool LoadImage(Texture2D tex, byte[] data)
     {
-        // As the engine does, the texture takes the decoded image's size.
-        public static bool LoadImage(Texture2D tex, byte[] data)
-        {
-            ImageResult image = ImageResult.FromMemory(data, ColorComponents.RedGreenBlueAlpha);
-            tex.width = image.Width;
-            tex.height = image.Height;
-            return true;
-        }
+        ImageResult image = ImageResult.FromMemory(data, ColorComponents.RedGreenBlueAlpha);
+        tex.width = image.Width;
+        tex.height = image.Height;
+        return true;
     }
 }
