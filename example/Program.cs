@@ -12,7 +12,10 @@ namespace WoodenRamp.Example;
 
 public static class Host
 {
-    public static readonly string[] RampNames = { "piece_woodenramp", "piece_woodenramp_short" };
+    private static readonly string[] RampNames = { "piece_woodenramp", "piece_woodenramp_short" };
+
+    // Null where a ramp is not registered.
+    public static CustomPiece[] Ramps() => RampNames.Select(PieceManager.Instance.GetPiece).ToArray();
 
     // The game's floor: a 2 x 2 m slab with its top at y = 0 and a snap point at each corner.
     public static GameObject BuildWoodFloor()
@@ -58,7 +61,7 @@ public static class Host
     public static void Main()
     {
         Start(BuildWoodFloor());
-        foreach (CustomPiece piece in RampNames.Select(PieceManager.Instance.GetPiece).Where(piece => piece != null))
+        foreach (CustomPiece piece in Ramps().Where(piece => piece != null))
         {
             PieceConfig config = piece.PieceConfig;
             Console.WriteLine($"{piece.PiecePrefab.name}: {config.Name}; {config.Requirements[0].Amount} {config.Requirements[0].Item}; icon "

@@ -25,8 +25,6 @@ public class PluginTests
         return log.ToString();
     }
 
-    private static CustomPiece[] Ramps() => Host.RampNames.Select(PieceManager.Instance.GetPiece).ToArray();
-
     [Theory]
     [InlineData(null, 4)]
     [InlineData("WoodCost = 7", 7)]
@@ -35,7 +33,7 @@ public class PluginTests
     public void ConfigCostIsReadKeptInRangeAndWrittenBack(string savedConfig, int cost)
     {
         Start(savedConfig);
-        Assert.Equal(cost, Ramps()[0].PieceConfig.Requirements[0].Amount);
+        Assert.Equal(cost, Host.Ramps()[0].PieceConfig.Requirements[0].Amount);
         string written = File.ReadAllText(ConfigFile);
         Assert.Contains("[Recipe]", written);
         Assert.Contains("WoodCost = " + cost + "\n", written);
@@ -46,9 +44,9 @@ public class PluginTests
     public void BothRampsAreRegisteredOnceWithRecipeAndIcon()
     {
         Start(null);
-        CustomPiece[] ramps = Ramps();
+        CustomPiece[] ramps = Host.Ramps();
         PrefabManager.Instance.VanillaPrefabsLoaded(Host.BuildWoodFloor());
-        Assert.Equal(ramps, Ramps());
+        Assert.Equal(ramps, Host.Ramps());
         foreach (PieceConfig config in ramps.Select(ramp => ramp.PieceConfig))
         {
             Assert.Equal(("Hammer", "Building", "Workbench"), (config.PieceTable, config.Category, config.CraftingStation));
@@ -63,7 +61,7 @@ public class PluginTests
     public void RampIsReshapedWithSnapPointsAtBothEdges(int ramp, string low, string high)
     {
         Start(null);
-        UnityEngine.GameObject prefab = Ramps()[ramp].PiecePrefab;
+        UnityEngine.GameObject prefab = Host.Ramps()[ramp].PiecePrefab;
         Assert.Equal($"(-1.00, 0.00, {low}) (0.00, 0.00, {low}) (1.00, 0.00, {low}) "
             + $"(-1.00, 1.00, {high}) (0.00, 1.00, {high}) (1.00, 1.00, {high})", Host.SnapPoints(prefab));
         Assert.Equal($"(0.00, 0.00, {low}) to (0.00, 1.00, {high})", Host.DeckTop(prefab));
@@ -72,9 +70,9 @@ public class PluginTests
     [Fact]
     public void WithoutTheFloorNeitherRampIsAdded()
     {
-        CustomPiece[] before = Ramps();
+        CustomPiece[] before = Host.Ramps();
         string log = Start(null, withFloor: false);
-        Assert.Equal(before, Ramps());
+        Assert.Equal(before, Host.Ramps());
         Assert.Contains("[Error] Could not clone 'wood_floor'; Wooden ramp (long) not added.", log);
         Assert.Contains("[Error] Could not clone 'wood_floor'; Wooden ramp (short) not added.", log);
     }
