@@ -171,8 +171,7 @@ namespace WoodenRamp
 
             // ── Pivot ── A child of the root. The floor's children move under it, so its one
             // rotation and scale tilt and stretch the whole slab.
-            GameObject pivotObject = new GameObject("RampPivot");
-            Transform pivot = pivotObject.transform;
+            Transform pivot = new GameObject("RampPivot").transform;
             pivot.SetParent(root, false);
             pivot.localPosition = new Vector3(0f, floorTop, 0f); // the deck's surface, at the root's own origin
 
